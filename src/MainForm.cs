@@ -57,10 +57,9 @@ namespace FTGet
                                 {
                                     _syncon.Post((b) => { listBox1.Items.Clear(); }, null);
                                     _scanning = true;
-                                    // Setting the deadline through the thread pool means the wait
-                                    // loop may briefly see the old or default value; with the
-                                    // default it exits at once and scans early.
-                                    _qsyn.Post((b) => { _endscan = DateTime.Now.AddSeconds(5); }, null);
+                                    // Set here, before the wait loop is queued, so the loop never
+                                    // sees the old or default deadline and scans early.
+                                    _endscan = DateTime.Now.AddSeconds(5);
                                     ShowRescanLicTooltip();
                                     UseWaitCursor = true;
                                     Cursor = Cursors.WaitCursor;
@@ -96,7 +95,7 @@ namespace FTGet
                                     }, null);
                                 }
                                 else
-                                    _qsyn.Post((b) => { _endscan = DateTime.Now.AddSeconds(5); }, null);
+                                    _endscan = DateTime.Now.AddSeconds(5);
 
                                 break;
                         }
@@ -179,33 +178,32 @@ namespace FTGet
                 }
                 else
                 {
-                    foreach (uint uintkey in detected)
-                    {
-                        // Read from a thread-pool thread while the list may be cleared on the UI
-                        // thread.
-                        if(listBox1.Items.IndexOf(uintkey) < 0)
+                    // Compared on the UI thread, after any clear that a device event queued there.
+                    _syncon.Post((a) => {
+                        foreach (uint uintkey in detected)
+                        {
+                            if(listBox1.Items.IndexOf(uintkey) < 0)
+                            {
+                                changed = true;
+                                break;
+                            }
+                        }
+                        // Every detected ID is present, yet stale extra rows can remain; a count
+                        // mismatch also forces a rebuild.
+                        if(!changed && listBox1.Items.Count != detected.Length)
                         {
                             changed = true;
-                            break;
                         }
-                    }
-                    // Every detected ID is present, yet stale extra rows can remain; a count
-                    // mismatch also forces a rebuild.
-                    if(!changed && listBox1.Items.Count != detected.Length)
-                    {
-                        changed = true;
-                    }
 
-                    if(changed)
-                    {
-                        _syncon.Post((a) => {
+                        if(changed)
+                        {
                             listBox1.Items.Clear();
                             foreach (uint uintkey in detected)
                             {
                                 listBox1.Items.Add(uintkey);
                             }
-                        }, null);
-                    }
+                        }
+                    }, null);
                 }
                 _syncon.Post((a) => { toolTip1.Hide(this); }, null);
             }

@@ -77,6 +77,16 @@ namespace FTGet.Tests
             Assert.Equal(new object[] { 3u, 7u }, Rows());
             Until(() => !(bool)OnUi(() => _form.UseWaitCursor));
 
+            // The UI thread is still busy at the deadline, so the event's clear of the list is not
+            // yet done when the same keys are scanned; the rows must come back after it.
+            OnUi(() =>
+            {
+                DeviceChange(0x8000);
+                _form.BeginInvoke((Action)(() => Thread.Sleep(6000)));
+            });
+            Until(() => !(bool)OnUi(() => _form.UseWaitCursor), 15);
+            Assert.Equal(new object[] { 3u, 7u }, Rows());
+
             File.WriteAllText(_devices, "");
             DeviceChange(0x8004);
             Until(() => Rows().Length > 0, 15);
