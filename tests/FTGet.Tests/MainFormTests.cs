@@ -89,11 +89,10 @@ namespace FTGet.Tests
 
             File.WriteAllText(_devices, "");
             DeviceChange(0x8004);
-            Until(() => Rows().Length > 0, 15);
+            Until(() => !(bool)OnUi(() => _form.UseWaitCursor), 15);
             Assert.Equal(new object[] { Properties.Resources.StringNoKeys }, Rows());
 
             // DBT_CONFIGCHANGED is none of the three events that start a rescan.
-            Until(() => !(bool)OnUi(() => _form.UseWaitCursor));
             DeviceChange(0x0018);
             Thread.Sleep(500);
             Assert.False((bool)OnUi(() => _form.UseWaitCursor));
