@@ -78,7 +78,8 @@ namespace FTGet.Tests
             Until(() => !(bool)OnUi(() => _form.UseWaitCursor));
 
             // The UI thread is still busy at the deadline, so the event's clear of the list is not
-            // yet done when the same keys are scanned; the rows must come back after it.
+            // yet done when the same keys are scanned; the rows must come back after it. The sleep
+            // is queued from the UI thread, so it lands right behind the event's own post.
             OnUi(() =>
             {
                 DeviceChange(0x8000);
