@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
-using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using System.Windows.Forms;
 using System.Threading;
 using FTChipID;
-using System.Diagnostics.CodeAnalysis;
 
 namespace FTGet
 {
