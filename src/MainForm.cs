@@ -255,7 +255,7 @@ namespace FTGet
         }
 
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void MainForm_Load(object sender, EventArgs e)
         {
             // The first scan runs on the thread pool so loading the form is not blocked by the
             // device library.
