@@ -57,7 +57,7 @@ namespace FTGet
                                     // Set here, before the wait loop is queued, so the loop never
                                     // sees the old or default deadline and scans early.
                                     _endscan = DateTime.Now.AddSeconds(5);
-                                    ShowRescanLicTooltip();
+                                    ShowRescanTooltip();
                                     UseWaitCursor = true;
                                     Cursor = Cursors.WaitCursor;
 
@@ -102,7 +102,7 @@ namespace FTGet
             }
             base.WndProc(ref m);
         }
-        private void ShowRescanLicTooltip()
+        private void ShowRescanTooltip()
         {
             _syncon.Post((a) => {
                 toolTip1.ToolTipIcon = ToolTipIcon.Info;
