@@ -41,11 +41,10 @@ namespace FTGet
             switch (m.Msg)
             {
                 case WM_DEVICECHANGE:
-                    object o = m.WParam;
-                    int i = ((IntPtr)o).ToInt32();
+                    int i = m.WParam.ToInt32();
                     _syncon.Post((a) => {
                         // WParam values other than these three are ignored.
-                        switch ((uint)i)
+                        switch (i)
                         {
                             case DBT_DEVICEARRIVAL:
                             case DBT_DEVICEREMOVECOMPLETE:
